@@ -1,0 +1,24 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class HelpInfoPanel : MonoBehaviour
+{
+    public Text titleText;
+    public Text infoText;
+    public Text clickText;
+
+    /// <summary>
+    /// Either text may be unassigned. data must hold "title" and "info" entries.
+    /// </summary>
+    public void SetData(JSONObject data)
+    {
+        if(titleText!=null)
+        {
+            titleText.text = data["title"].str;
+        }
+        if (infoText != null)
+        {
+            infoText.text = data["info"].str;
+        }
+    }
+}
