@@ -160,8 +160,7 @@ public class Sunshine : MonoBehaviour
             // 飞到BigSunshine
             transform.LeanMove(receiver.transform.position, MOVE_TIME).setOnComplete(delegate ()
             {
-                // Each sunshine always adds exactly 1 to the heap, regardless of its value.
-                GameMain.GetInstance().AddSunHeap(1f);
+                GameMain.GetInstance().AddSunHeap(value);
                 Destroy(gameObject);
             });
         }

@@ -106,9 +106,8 @@ public class WaterHole : MonoBehaviour
         waterHoleTips.waterNumText.text = "剩余水滴：" + Constant.WaterNumFormat(_num);
         if (_params.water_pool >= (decimal)1000)
         {
-            // Shown time counts only fruit speed and an extra 0.2 factor, not the actual combined
-            // consumption.
-            waterHoleTips.timeText.text = "可供生长时长：" + Constant.FormatTime((float)(float)(_params.water_pool * (decimal)(_params.water_consume_interval / _params.fruit_water_consume_speed * 0.2f)));
+            // Shown time is how long the pool lasts at the current consumption.
+            waterHoleTips.timeText.text = "可供生长时长：" + Constant.FormatTime((float)GetWaterRemainingUseTime());
         }
         else
         {
