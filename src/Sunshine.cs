@@ -113,6 +113,8 @@ public class Sunshine : MonoBehaviour
                         {
                             num = postData["count"].ToInt();
                         }
+                        // Caught sunlight leaves at once, so it can't be caught again or land in a heap.
+                        Destroy(gameObject);
                         // Position and scale were captured before the dialog opened, so the effect
                         // starts from where the sunshine was.
                         EffectsManager.GetInstance().MoveToAccelerateSunBtn(sca, worldPos, num, delegate ()
