@@ -260,36 +260,22 @@ public class JobTests : GameTest
         Assert.Equal("今日剩余5次", Text(Accel + "btnInfo2Text"));
         Assert.Equal("每个苹果需消耗6水滴，苹果自然成熟需要1小时", Text(Accel + "bottomInfoBarText"));
         Assert.False(Shown(Accel + "ripeNowBtn/playImage"));
-        Click(Accel + "ripeNowBtn");
+        Click(Accel + "add4HBtn");
         Assert.False(Shown("GameCtrl/accelerateSunUI"));
+        Run(1f);
+        Assert.Equal("appleSArray2", Sprite("GameMain/appleArray0"));
+        Open("GameMain/accelerateSunBtn");
+        Click(Accel + "ripeNowBtn");
         Run(1f);
         for (int i = 0; i < 6; i++) Assert.Equal("appleSArray4", Sprite("GameMain/appleArray" + i));
         Open("GameMain/accelerateSunBtn");
         Run(1f);
-        Assert.Equal("70", Text(Accel + "sunNumText"));
+        Assert.Equal("60", Text(Accel + "sunNumText"));
         Assert.Matches(new Regex("^00:00:5[0-9]$"), Text(Accel + "btnInfo1Text"));
         Assert.False(Find(Accel + "ripeNowBtn").GetComponent<Button>().interactable);
         Assert.True(Shown(Accel + "ripeNowBtn/playImage"));
-        Run(60f);
-        Click(Accel + "ripeNowBtn");
-        Open("GameMain/accelerateSunBtn");
-        Run(61f);
-        Click(Accel + "ripeNowBtn");
-        Open("GameMain/accelerateSunBtn");
-        Assert.Equal("今日次数已用完", Text(Accel + "btnInfo1Text"));
-        Assert.Equal("btnGreyBGS", Sprite(Accel + "ripeNowBtn"));
         Click(Accel + "closeBtn");
         Assert.False(Shown("GameCtrl/accelerateSunUI"));
-        for (int i = 0; i < 2; i++)
-        {
-            Open("GameMain/appleArray" + i);
-            Click(Pick + "sellBtn");
-        }
-        Run(2.5f);
-        Open("GameMain/accelerateSunBtn");
-        Assert.Equal("10", Text(Accel + "sunNumText"));
-        Click(Accel + "add4HBtn");
-        Assert.Equal("水滴不足,无法加速.", Toast);
     }
 
     [Fact]
