@@ -210,9 +210,9 @@ public class Scene
     {
         var sb = new StringBuilder();
         IEnumerable<GameObject> from = string.IsNullOrEmpty(path) ? roots.Where(r => r != _prefabs) : new[] { Find(path) };
+        string parentPath = string.IsNullOrEmpty(path) || !path.Contains('/') ? "" : path.Substring(0, path.LastIndexOf('/') + 1);
         foreach (GameObject go in from.Where(g => g != null))
         {
-            string parentPath = string.IsNullOrEmpty(path) || !path.Contains('/') ? "" : path.Substring(0, path.LastIndexOf('/') + 1);
             ShowTree(go, parentPath, sb);
         }
         return sb.Length == 0 ? "nothing shown at " + path + "\n" : sb.ToString();
