@@ -402,9 +402,19 @@ public class AccelerateSunUI : MonoBehaviour
                     GameMain.GetInstance().RefreshAllUI(jo);
                 });
             }
+            else
+            {
+                GameMain.GetInstance().RefreshAllUI();
+                if (jo.HasField("msg") && !Constant.IsNullStr(jo["msg"].str))
+                {
+                    GameCtrl.GetInstance().OpenToastUI(jo["msg"].str, "");
+                }
+            }
         }, error =>
         {
             Debug.LogError("error : game/fruit/accelerate/info");
+            GameCtrl.GetInstance().OpenToastUI(error, "");
+            GameMain.GetInstance().RefreshAllUI();
         });
     }
 

@@ -85,7 +85,7 @@ public class AppleCollectUI : MonoBehaviour
             }
         }, error =>
         {
-        
+            GameCtrl.GetInstance().OpenToastUI(error, "操作失败");
         });
     }
 
@@ -103,7 +103,7 @@ public class AppleCollectUI : MonoBehaviour
             }
             else
             {
-                // Failed sales are silent, but a failed basket store shows the server message.
+                // A sale the server refuses is silent, but a refused basket store shows the server message.
                 if (jo.HasField("msg"))
                 {
                     GameCtrl.GetInstance().OpenToastUI(jo["msg"].str, "操作失败");
@@ -111,7 +111,7 @@ public class AppleCollectUI : MonoBehaviour
             }
         }, error =>
         {
-        
+            GameCtrl.GetInstance().OpenToastUI(error, "操作失败");
         });
     }
 }

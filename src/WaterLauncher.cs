@@ -98,7 +98,7 @@ public class WaterLauncher : MonoBehaviour
         }
 
         //容量没有满 且 创建的水滴数量没有超过每日上限
-        if (_params.water_day_capacity - _params.water_day_count > _params.water_product_speed && tempWD != null)
+        if (_params.water_day_capacity - _params.water_day_count >= _params.water_product_speed && tempWD != null)
         {
             //增加产量
             _params.water_day_count += _params.water_product_speed;
