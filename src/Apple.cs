@@ -265,9 +265,8 @@ public class Apple : Fruit
 
     public void RipeNow()
     {
-        // Stage 4 is treated as RIPE here, so this adds exactly the time left until the sum of the
-        // first four stage durations.
-        decimal needAddTime = (decimal)(GetBeforeSumTime(4) - growTime);
+        // Adds exactly the time left until the sum of the stage durations before RIPE.
+        decimal needAddTime = (decimal)(GetBeforeSumTime((int)GrowState.RIPE) - growTime);
         AddGrowTime(needAddTime);
     }
 

@@ -36,7 +36,7 @@ public class WaterHole : MonoBehaviour
     {
         // Does nothing until the tutorial step reaches 10, so the shared params keep their earlier
         // values.
-        if ((int)HelpUI.StepNum < 10)
+        if (HelpUI.StepNum < HelpUI.HelpState.HelpStep10)
         {
             return;
         }

@@ -40,7 +40,7 @@ public class WaterLauncher : MonoBehaviour
     public void StartContinuaCreateWater(WaterLauncherParams m_Params)
     {
         // Production starts only once the tutorial step reaches 10.
-        if ((int)HelpUI.StepNum < 10)
+        if (HelpUI.StepNum < HelpUI.HelpState.HelpStep10)
         {
             return;
         }
