@@ -15,11 +15,11 @@ public class AccountCancellationUI : MonoBehaviour
     {
         closeBtn.onClick.AddListener(() =>
         {
-            this.transform.gameObject.SetActive(false);
+            gameObject.SetActive(false);
         });
         closeBigBtn.onClick.AddListener(() =>
         {
-            this.transform.gameObject.SetActive(false);
+            gameObject.SetActive(false);
         });
         accountCancellationBtn.onClick.AddListener(() =>
         {

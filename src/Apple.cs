@@ -139,18 +139,12 @@ public class Apple : Fruit
         fItem = fi;
         growTime = fi.grow_time;
         GrowState old_grow_state = GROW_STATE;
-        var temp_grow_state = GrowTimeToGrowState(fi.grow_time);
-        GROW_STATE = temp_grow_state;
-        if (temp_grow_state != old_grow_state)
+        GROW_STATE = GrowTimeToGrowState(fi.grow_time);
+        if (GROW_STATE != old_grow_state)
         {
             EffectsManager.GetInstance().PlayAppleChangeEffect(transform.position, () => { });
-
-            ChangeState(GROW_STATE);
         }
-        else
-        {
-            ChangeState(GROW_STATE);
-        }
+        ChangeState(GROW_STATE);
 
         RefreshTimeBar(fi.grow_time);
     }
@@ -243,7 +237,7 @@ public class Apple : Fruit
     }
 
     //还需要加速的水量
-    public decimal GetNeedWaterAccelerate(decimal accelerate_duration = (decimal)(0))
+    public decimal GetNeedWaterAccelerate(decimal accelerate_duration = 0)
     {
         if (accelerate_duration > decimal.Zero)
         {
@@ -276,7 +270,7 @@ public class Apple : Fruit
     /// </summary>
     public void AddGrowTime(decimal s)
     {
-        growTime += (Single)s;
+        growTime += (float)s;
         GameData.FruitsItem fi = new GameData.FruitsItem();
         fi.pos = fItem.pos;
         fi.grow_time = growTime;

@@ -133,7 +133,7 @@ public class FruitMarketUI : MonoBehaviour
         int priceHideNum = 0;
         for (int i = 0; i < _params.price_items.Length; i++)
         {
-            Debug.Log(Constant.IsNumber(_params.price_items[i].price).ToString()+"");
+            Debug.Log(Constant.IsNumber(_params.price_items[i].price));
             if (!Constant.IsNumber(_params.price_items[i].price))
             {
                 priceHideNum ++;
@@ -234,8 +234,8 @@ public class FruitMarketUI : MonoBehaviour
         if (nowHour == pDataI.time)
         {
             pIUI.timeText.text = "当前";
-            pIUI.bg1.color = Color.white; ;
-            pIUI.bg2.color = Color.white; ;
+            pIUI.bg1.color = Color.white;
+            pIUI.bg2.color = Color.white;
             pIUI.pricelText.color = textRedColor;
             pIUI.timeText.color = textRedColor;
         }
@@ -251,9 +251,7 @@ public class FruitMarketUI : MonoBehaviour
 
     void RefreshUIData(JSONObject jo)
     {
-        FruitMarketUIParams temp = FruitMarketUI.GetParamsInstance();
-        temp = JsonUtility.FromJson<FruitMarketUIParams>(jo.ToString());
-        Init(temp);
+        Init(JsonUtility.FromJson<FruitMarketUIParams>(jo.ToString()));
     }
 
     void OnClickSellAllBtn()
@@ -273,7 +271,7 @@ public class FruitMarketUI : MonoBehaviour
                 GameCtrl.GetInstance().OpenToastUI("木筐剩余：" + jo["data"]["game"]["beg_count"].ToString(), "已按当前市价自动售卖");
                 // The animation starts from the local balance and jumps to the server's, e.g. 100
                 // to 130 jumps 30.
-                decimal gold = (decimal)(GameMain.GetInstance().GetGameData().root.total_gold - GameMain.GetInstance().GetGameData().root.used_gold);
+                decimal gold = GameMain.GetInstance().GetGameData().root.total_gold - GameMain.GetInstance().GetGameData().root.used_gold;
 
                 decimal targetNum = jo["data"]["game"]["total_gold"].ToDecimal() - jo["data"]["game"]["used_gold"].ToDecimal();
                 decimal jumpNum = targetNum - gold;

@@ -103,7 +103,7 @@ public class Sunshine : MonoBehaviour
                     if (rt == CollectUI.DoReceiveType.success)
                     {
                         float num;
-                        if (postData["is_ad"].b == true)
+                        if (postData["is_ad"].b)
                         {
                             // With an ad the granted amount is the posted count times the server
                             // rate, e.g. 5 x 3 = 15.

@@ -90,7 +90,7 @@ public class WaterDrop : MonoBehaviour
                                  // the effect plays.
                                  gameObject.SetActive(false);
                                  decimal num;
-                                 if (postData["is_ad"].b == true)
+                                 if (postData["is_ad"].b)
                                  {
                                      num = postData["count"].ToDecimal() * uiParams.adRate;
                                  }
@@ -196,7 +196,7 @@ public class WaterDrop : MonoBehaviour
         // Below 1000 the drop stays hidden, overriding the activation above.
         if (WaterDropMassNum >= 1000)
         {
-            if (showEffect == true)
+            if (showEffect)
             {
                 EffectsManager.GetInstance().PlayAddWaterDropEffect(transform, addNum);
             }

@@ -104,7 +104,7 @@ public class WaterHole : MonoBehaviour
 
 
         waterHoleTips.waterNumText.text = "剩余水滴：" + Constant.WaterNumFormat(_num);
-        if (_params.water_pool >= (decimal)1000)
+        if (_params.water_pool >= 1000)
         {
             // Shown time is how long the pool lasts at the current consumption.
             waterHoleTips.timeText.text = "可供生长时长：" + Constant.FormatTime((float)GetWaterRemainingUseTime());
