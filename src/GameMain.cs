@@ -143,7 +143,7 @@ public class GameMain : MonoBehaviour
         caskParams.fruit_price = root.fruit_price;
 
         // 新手引导未完成时从保存的步骤继续
-        if (isFirstLoad && (int)HelpUI.StepNum < 10)
+        if (isFirstLoad && HelpUI.StepNum < HelpUI.HelpState.HelpStep10)
         {
             HelpUI.GetInstance().CheckHelp(HelpUI.StepNum);
         }

@@ -14,7 +14,7 @@ public class SunLauncher : MonoBehaviour
     /// </summary>
     public void StartContinuaCreateSun()
     {
-        if ((int)HelpUI.StepNum < 10)
+        if (HelpUI.StepNum < HelpUI.HelpState.HelpStep10)
         {
             return;
         }
