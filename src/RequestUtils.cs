@@ -7,10 +7,6 @@ public static class RequestUtils
 {
     public static void Request(string url, JSONObject data, Action<JSONObject> onSuccess, Action<int, string> onError)
     {
-        if (data == null)
-        {
-            data = new JSONObject();
-        }
         MySentManager.GetInstance().PostRequest(url, data, reply =>
         {
             int code = reply["code"] != null ? reply["code"].ToInt() : -1;
